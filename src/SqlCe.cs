@@ -34,26 +34,7 @@ namespace TorviFen
 
         public static string[] Tables
         {
-            get
-            {
-                SqlGen s = new SqlGen();
-                DataTable dt = s.getDataTable("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES");
-                // An empty schema yields null rather than an empty array, and SystemCheck relies
-                // on that to return 2.
-                if (dt.Rows.Count == 0)
-                {
-                    return null;
-                }
-                else
-                {
-                    String[] x = new String[dt.Rows.Count];
-                    for (int i = 0; i < x.Length; i++)
-                    {
-                        x[i] = dt.Rows[i][0].ToString().Trim();
-                    }
-                    return x;
-                }
-            }
+            get { return SqlGen.TableNames("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES"); }
         }
 
         public static DbConnection Connection(string cs)

@@ -439,6 +439,8 @@ namespace TorviFen
                 foreach (String q in querys)
                 {
                     query = q;
+                    // A script's statements each end with ';', so the last piece is blank: skip it
+                    if (q.Trim().Length == 0) continue;
                     // One connection serves every statement in the script. The first failure stops
                     // the rest and is reported along with the failing statement.
                     if (connection.State != ConnectionState.Open) connection.Open();
@@ -707,6 +709,51 @@ namespace TorviFen
                 // throw.
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The table names that an engine's query lists in its first column
+        /// </summary>
+        internal static string[] TableNames(string query)
+        {
+            SqlGen s = new SqlGen();
+            DataTable dt = s.getDataTable(query);
+            // An empty schema yields null rather than an empty array, and SystemCheck relies
+            // on that to return 2.
+            if (dt.Rows.Count == 0)
+            {
+                return null;
+            }
+            else
+            {
+                String[] x = new String[dt.Rows.Count];
+                for (int i = 0; i < x.Length; i++)
+                {
+                    x[i] = dt.Rows[i][0].ToString().Trim();
+                }
+                return x;
+            }
+        }
+
+        /// <summary>
+        /// System check of a server engine: 1 if the query, which counts databases named @db, finds
+        /// no SqlServer.Database, 2 if it has no tables, else 0
+        /// </summary>
+        internal static int ServerCheck(string query)
+        {
+            DbConnection connection = Connection(SqlServer.ConnectionStringNoDB);
+            connection.Open();
+            DbCommand command = Command(query, connection);
+            DbParameter p = command.CreateParameter();
+            p.ParameterName = "@db";
+            p.Value = SqlServer.Database;
+            command.Parameters.Add(p);
+            int found = Convert.ToInt32(command.ExecuteScalar());
+            connection.Close();
+
+            if (found == 0) return 1;
+            if (Tables == null) return 2;
+            return 0;
         }
         private DbConnection connection;
         private DbDataAdapter sqlda;

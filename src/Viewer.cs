@@ -218,15 +218,29 @@ namespace TorviFen
             dispProc.StartInfo.FileName = csvFile;
             // On .NET Framework, Start shell-executes by default, so the file opens in its
             // associated application.
-            dispProc.Start();
+            startDisplay();
             dispProcStarted = true;
         }
         private void word_Click(object sender, EventArgs e)
         {
             if (dispProcStarted && ! dispProc.HasExited) { dispProc.Kill(); }
             dispProc.StartInfo.FileName = txtFile;
-            dispProc.Start();
+            startDisplay();
             dispProcStarted = true;
+        }
+
+        /// <summary>
+        /// Mono on Linux does not hand a document on to its opener, so there the file goes to
+        /// xdg-open, with its path as the file system has it.
+        /// </summary>
+        private void startDisplay()
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                dispProc.StartInfo.Arguments = "\"" + Path.GetFullPath(dispProc.StartInfo.FileName) + "\"";
+                dispProc.StartInfo.FileName = "xdg-open";
+            }
+            dispProc.Start();
         }
 
         private void print_Click(object sender, EventArgs e)
@@ -323,12 +337,14 @@ namespace TorviFen
         /// The main entry point for the application.
         /// </summary>
         [STAThread]
-        static void Main()
+        static void Main(string[] args)
         {
             Application.SetCompatibleTextRenderingDefault(false);
             SqlServer.ServerNo = 0;
             SqlServer.Database="GTCBB2";
             SqlServer.CeConnString = @"Data Source=C:\Users\jsmith\System\C#\application\GTCBB Ver2\GTCBB\bin\Debug\Resources\GTCBB2.sdf";
+            // The database file may be given as the first argument.
+            if (args.Length > 0) SqlServer.CeConnString = "Data Source=" + args[0];
             Application.Run(new AdHoc("RoomCodes", "ALDENOR"));
 
         }
