@@ -290,7 +290,7 @@ namespace TorviFen
 
             Busy busy = new Busy();
             busy.Show();
-            busy.Refresh();
+            Application.DoEvents();
             try { exec(); }
             finally { busy.Close(); }
 

@@ -755,6 +755,7 @@ namespace TorviFen
             if (Tables == null) return 2;
             return 0;
         }
+
         private DbConnection connection;
         private DbDataAdapter sqlda;
         private DataSet ds;

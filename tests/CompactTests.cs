@@ -6,37 +6,11 @@ using TorviFen;
 using Xunit;
 
 /// <summary>SqlGen and QueryControl on engine 0, SQL Compact (the stand-in over SQLite).</summary>
-public class CompactTests
+public class CompactTests : EngineTests
 {
-    [Fact]
-    public void ExecQueryWritesReportAndCsv()
-    {
-        Db.Compact();
-        new QueryControl().execQuery("select * from RoomCodes");
-
-        Assert.Equal(new[]
-        {
-            "rcId     rcCode     rcDescription                            rcCapacity rcRate     rcOpened   rcActive ",
-            "-------- ---------- ---------------------------------------- ---------- ---------- ---------- -------- ",
-            "       1 HALL       Main hall                                       120      85.50 01/03/2024     True ",
-            "       2 STORE                                          null       null       null       null    False ",
-        }, Db.Report());
-        Assert.Equal(new[]
-        {
-            "rcId, rcCode, rcDescription, rcCapacity, rcRate, rcOpened, rcActive, ",
-            "1,\"HALL\",\"Main hall\",120,85.5,01/03/2024,True,",
-            "2,\"STORE\",null,null,null,null,False,",
-        }, File.ReadAllLines(QueryControl.csvFile));
-    }
-
-    [Fact]
-    public void NullsShowBlankWhenShowNullIsOff()
-    {
-        Db.Compact();
-        QueryControl.ShowNull = false;
-        new QueryControl().execQuery("select rcDescription from RoomCodes where rcCode = 'STORE'");
-        Assert.Equal("                                         ", Db.Report()[2]);
-    }
+    protected override void Install() { Db.Compact(); }
+    protected override object Id(int id) { return (long)id; }
+    protected override String Rate { get { return "85.5"; } }
 
     [Fact]
     public void FailingStatementIsReportedAfterEarlierResults()
@@ -89,46 +63,10 @@ public class CompactTests
     }
 
     [Fact]
-    public void BackupThenRestoreMovesDates()
-    {
-        Db.Compact();
-        String dir = Db.Dir();
-        Assert.True(SqlGen.backup(dir));
-        Assert.Equal(new[] { "1\tHALL\tMain hall\t120\t85.5\t2024/03/01\t1\t", "2\tSTORE\tnull\tnull\tnull\tnull\t0\t" },
-            File.ReadAllLines(Path.Combine(dir, "RoomCodes.txt")));
-
-        SqlGen.ExecCommand("UPDATE RoomCodes SET rcCode = 'GONE'");
-        bool restored = false;
-        Assert.Empty(Modal.Answer(() => restored = SqlGen.restore(dir, 7)));
-        Assert.True(restored);
-
-        DataTable rooms = new SqlGen().getDataTable("select * from RoomCodes order by rcId");
-        Assert.Equal(new object[] { 1L, "HALL", "Main hall", 120, 85.5m, new DateTime(2024, 3, 8), true }, rooms.Rows[0].ItemArray);
-        Assert.Equal(new object[] { 2L, "STORE", DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, false }, rooms.Rows[1].ItemArray);
-        Assert.Equal(new DateTime(2024, 3, 11), new SqlGen().getDataTable("select prDate from Prompts").Rows[0][0]);
-    }
-
-    [Fact]
     public void RestoreWithoutBackupFilesFails()
     {
         Db.Compact();
         Assert.False(SqlGen.restore(Db.Dir()));
-    }
-
-    [Fact]
-    public void GetDataTableEditsAreSavedByUpdate()
-    {
-        Db.Compact();
-        var s = new SqlGen();
-        DataTable rooms = s.getDataTable("select * from RoomCodes");
-        rooms.Rows[0]["rcDescription"] = "Great hall";
-        rooms.Rows[1].Delete();
-        rooms.Rows.Add(null, "MEET1", "Meeting room", 12, 20m, new DateTime(2024, 5, 15), false);
-        s.Update();
-
-        DataTable saved = new SqlGen().getDataTable("select rcCode, rcDescription, rcOpened from RoomCodes order by rcId");
-        Assert.Equal(new[] { "HALL Great hall", "MEET1 Meeting room" }, saved.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
-        Assert.Equal(new DateTime(2024, 5, 15), saved.Rows[1][2]);
     }
 
     [Fact]
@@ -147,18 +85,5 @@ public class CompactTests
         Assert.Equal(new[] { "SqlGen002" }, Modal.Answer(() => dt = new SqlGen().getDataTable("select * from NoSuchTable")));
         Assert.Null(dt);
         Assert.Equal(new[] { "SqlGen001" }, Modal.Answer(() => new SqlGen().getDataSet("select * from NoSuchTable")));
-    }
-
-    [Fact]
-    public void DictionaryListsEveryColumn()
-    {
-        Db.Compact();
-        new QueryControl().execQuery(SqlServer.Dictionary);
-        var report = Db.Report();
-        Assert.Equal("GTCBB2 - Data Dictionary ", report[0]);
-        Assert.Equal("Table                No. Column               Type          Length ", report[3]);
-        Assert.Equal("RoomCodes            2   rcCode               nvarchar      10     ", report[6]);
-        Assert.Equal("Prompts              2   prPrompt             nvarchar      100    ", report[13]);
-        Assert.Equal(14, report.Length);
     }
 }

@@ -147,12 +147,17 @@ public class FormTests
     }
 
     [Fact]
-    public void DictionaryButtonShowsTheDictionary()
+    public void DictionaryButtonListsEveryColumn()
     {
         Db.Compact();
         var form = Show();
         Click(form, "dictionary");
-        Assert.Equal("GTCBB2 - Data Dictionary ", Result(form)[0]);
+        var lines = Result(form);
+        Assert.Equal("GTCBB2 - Data Dictionary ", lines[0]);
+        Assert.Equal("Table                No. Column               Type          Length ", lines[3]);
+        Assert.Equal("RoomCodes            2   rcCode               nvarchar      10     ", lines[6]);
+        Assert.Equal("Prompts              2   prPrompt             nvarchar      100    ", lines[13]);
+        Assert.Equal(14, lines.Length);
         form.Close();
     }
 
