@@ -179,8 +179,8 @@ namespace System.Data.SqlServerCe
 
     /// <summary>
     /// Holds a whole result in memory. Its schema table is SQLite's, with IsIdentity (an autoincrement
-    /// key) added, and a size that SQLite does not know (an expression, unsized text) set to the longest
-    /// value's length.
+    /// key) added, an expression's unknown type taken from its values, and a size that SQLite does not
+    /// know (an expression, unsized text) set to the longest value's length.
     /// </summary>
     public sealed class SqlCeDataReader : DbDataReader
     {
@@ -207,7 +207,6 @@ namespace System.Data.SqlServerCe
             {
                 column["IsIdentity"] = column["IsAutoIncrement"];
                 int ordinal = (int)column["ColumnOrdinal"];
-                // An expression's type is that of its values.
                 if ((Type)column["DataType"] == typeof(object))
                     foreach (var values in rows)
                         if (values[ordinal] != DBNull.Value) { column["DataType"] = values[ordinal].GetType(); break; }
