@@ -90,6 +90,7 @@ namespace TorviFen
                 }
                 return;
             }
+            p.Close();
         }
 
         private void MYSQL(String query)
@@ -118,9 +119,11 @@ namespace TorviFen
             
                 using (StreamWriter sw = new StreamWriter(outFile))
                 {
-                    // Stdout is written before stderr, so errors appear after any results.
+                    // Stdout is written before stderr, so errors appear after any results. Stderr
+                    // is read meanwhile, so a full error pipe cannot stall mysql.
+                    var err = p.StandardError.ReadToEndAsync();
                     sw.WriteLine(p.StandardOutput.ReadToEnd());
-                    sw.WriteLine(p.StandardError.ReadToEnd());
+                    sw.WriteLine(err.Result);
                 }
             }
             catch (Exception e)
@@ -131,6 +134,7 @@ namespace TorviFen
                     sw.WriteLine ("ERROR="+e);
                 }
             }
+            p.Close();
         }
 
         public void displayOutput()

@@ -30,9 +30,10 @@ namespace TorviFen
         {
             // The adapter is shared by this instance. Each fill replaces the select command and
             // the builder generates update commands from it, so Update applies to the latest
-            // query.
+            // query only: the table of an earlier fill is let go.
             sqlda.SelectCommand = Command(query, connection);
             CommandBuilder(sqlda);
+            dt = null;
             ds = new DataSet();
             try
             {
@@ -70,6 +71,7 @@ namespace TorviFen
         {
             sqlda.SelectCommand = Command(query, connection);
             CommandBuilder(sqlda);
+            ds = null;
             dt = new DataTable();
             try
             {
@@ -93,8 +95,7 @@ namespace TorviFen
         /// <param name="none"></param>
         public void Update()
         {
-            // Both the last table and the last dataset are sent back through the same adapter,
-            // whose commands come from the most recent query.
+            // Only the most recent fill is kept, and its commands come from its own query.
             if (dt != null) sqlda.Update(dt);
             if (ds != null) sqlda.Update(ds);
         }
@@ -185,6 +186,7 @@ namespace TorviFen
         public static void CreateDataBase()
         {
             string query = "";
+            DbConnection connection = null;
             try
             {
                 if (SqlServer.SQLCE)
@@ -195,7 +197,7 @@ namespace TorviFen
                 }
                 else
                 {
-                    DbConnection connection = Connection(SqlServer.ConnectionStringNoDB);
+                    connection = Connection(SqlServer.ConnectionStringNoDB);
                     connection.Open();
                     // The server connection has no database named, so it can run drop and create.
                     // SystemCheck returning 0 means the database exists and is dropped first.
@@ -217,6 +219,7 @@ namespace TorviFen
             }
             catch (Exception ex)
             {
+                if (connection != null) connection.Close();
                 Utilities.CriticalError("SqlGenCreate", ex + Environment.NewLine + query);
                 return;
             }
@@ -238,13 +241,15 @@ namespace TorviFen
         /// <param name="mquery">Valid SQL Script</param>
         /// <param name="outFile">Output file</param>
         /// <param name="csvFile">Name of csv output file</param>
-        public static void ExecQuery(string mquery, string outFile, string csvFile, string tabFile)
+        /// <returns>false if a statement failed; the failure is written into outFile</returns>
+        public static bool ExecQuery(string mquery, string outFile, string csvFile, string tabFile)
         {
             DbConnection connection = Connection(SqlServer.ConnectionString);
             // Statements are split at every ';', including ones inside string literals. A trailing
-            // ';' leaves an empty last statement, and it is still run.
+            // ';' leaves an empty last statement, which is skipped.
             string[] querys = mquery.Split(new char[] { ';' });
             string query = "";
+            bool done = true;
             StreamWriter rout = null;
             StreamWriter rcsv = null;
             StreamWriter rtab = null;
@@ -258,6 +263,7 @@ namespace TorviFen
                 foreach (String q in querys)
                 {
                     query = q;
+                    if (q.Trim().Length == 0) continue;
                     // The connection opens on first use and stays open across statements. The
                     // readers are closed one by one, so the same connection can be reused.
                     if (connection.State != ConnectionState.Open) connection.Open();
@@ -329,14 +335,15 @@ namespace TorviFen
                                     rout.Write(string.Format("{0," + colsizes[i] + "} ", s));
                                     
                                 if (csvFile.Length > 0) rcsv.Write(string.Format("{0},", s));
-                                if (tabFile.Length > 0) rtab.Write(string.Format("{0}\t", s));
+                                // a backup keeps "null" whatever is shown, so restore reads it back as a null
+                                if (tabFile.Length > 0) rtab.Write(string.Format("{0}\t", "null"));
                             }
                             else
                             {
                                 if (tabFile.Length == 0)
                                     rout.Write(string.Format(colFormat[i], dr[i]));
                                     
-                                if (csvFile.Length > 0) rcsv.Write(string.Format(colCSVFormat[i], dr[i]));
+                                if (csvFile.Length > 0) rcsv.Write(string.Format(colCSVFormat[i], types[i] == Type.GetType("System.String") ? dr[i].ToString().Replace("\"", "\"\"") : dr[i]));
                                 if (tabFile.Length > 0) 
                                     // for "true" bool values mysql tab treats boolean as string, so it's recorded as false
                                     if (types[i] == Type.GetType("System.Boolean"))
@@ -361,21 +368,25 @@ namespace TorviFen
                 // Any failure, including one from a statement after earlier output, is written
                 // into the text output along with the user, the machine and the statement that
                 // failed. The remaining statements are skipped. If rout itself could not be opened
-                // it is null here.
+                // there is nowhere to write, and the caller gets the exception.
+                if (rout == null) throw;
+                done = false;
                 rout.WriteLine("extExec: " + Environment.UserDomainName + " " + Environment.MachineName + ex + Environment.NewLine + query + Environment.NewLine + mquery);
             }
             // The files are closed outside the try, so output written before an error is flushed.
             rout.Close();
-            if (csvFile.Length > 0) rcsv.Close();
-            if (tabFile.Length > 0) rtab.Close();
+            if (rcsv != null) rcsv.Close();
+            if (rtab != null) rtab.Close();
             connection.Close();
+            return done;
         }
 
         private static int ColSize(Type type, int colsize, int headsize)
         {
             int ss = colsize;
             // Fixed widths: a date in dd/MM/yyyy takes 10 characters and "False" takes 5. Byte
-            // arrays and decimals get 10.
+            // arrays and decimals get 10. Unbounded text reports a huge size: it gets 255.
+            ss = Math.Min(ss, 255);
             if (type == Type.GetType("System.DateTime")) ss = 10;
             if (type == Type.GetType("System.Decimal")) ss = 10;
             if (type == Type.GetType("System.Boolean")) ss = 5;
@@ -406,7 +417,7 @@ namespace TorviFen
         private static string CsvColFormat(Type type)
         {
             if (type == Type.GetType("System.DateTime")) return "{0:dd/MM/yyyy},";
-            // Strings are wrapped in quotes, but quotes inside the value are not escaped.
+            // Strings are wrapped in quotes; ExecQuery doubles the quotes inside the value.
             if (type == Type.GetType("System.String")) return "\"{0}\",";
             else return "{0},";
         }
@@ -462,16 +473,17 @@ namespace TorviFen
         /// <returns>true if successsful</returns>
         public static bool backup(string directory)
         {
+            bool done = true;
             foreach (var t in Tables)
             {
                 // Each table gets its own tab file named after the table. Restore reads files by
                 // this same name.
                 var tFile = directory + @"\" + t + ".txt";   // results file
-                // Errors are logged to QueryControl.outFile, and the method returns true even when
-                // a table fails.
-                ExecQuery("select * from " + t, QueryControl.outFile, "", tFile);
+                // Errors are logged to QueryControl.outFile, and the method returns false when a
+                // table fails.
+                if (!ExecQuery("select * from " + t, QueryControl.outFile, "", tFile)) done = false;
             }
-            return true;
+            return done;
         }
 
         /// <summary>
@@ -497,6 +509,9 @@ namespace TorviFen
                 if (connection.State != ConnectionState.Open) connection.Open();
                 foreach (var t in tables)
                 {
+                    // the backup file is opened first, so a table without one keeps its contents
+                    var file = new StreamReader(directory + @"\" + t + ".txt");
+
                     ////////////////////
                     // delete contents 
                     query = "DELETE FROM " + t;
@@ -536,7 +551,7 @@ namespace TorviFen
                     // iterate data 
                     
                     if (identity) IdentityInsertOn(connection, true, t);
-                    using (var file = new StreamReader(directory + @"\" + t + ".txt"))
+                    using (file)
                     {
                         string line;
                         while ((line = file.ReadLine()) != null)
@@ -601,13 +616,17 @@ namespace TorviFen
                 // This catches a missing or unreadable table file. The message goes to the console
                 // only and the method returns false, while the tables already handled stay as they
                 // are.
-                Console.WriteLine("SqlCe004", ex + " " + query);
+                Console.WriteLine("SqlCe004 " + ex + " " + query);
                 return false;
             }
             catch (Exception ex)
             {
                 Utilities.CriticalError("SqlCe004", ex + " " + query);
                 return false;
+            }
+            finally
+            {
+                connection.Close();
             }
             return true;
         }

@@ -186,9 +186,11 @@ namespace TorviFen
         public void view(String[] rep)
         {
             this.rep = rep;
-            rView.Text = "";
-            // Each line needs Environment.NewLine for the multiline TextBox to break it.
-            foreach (String r in rep) { rView.Text += r + LF; }
+            // Each line needs Environment.NewLine for the multiline TextBox to break it. The text is
+            // built first and set once: setting it line by line takes minutes on a long report.
+            var text = new System.Text.StringBuilder();
+            foreach (String r in rep) { text.Append(r + LF); }
+            rView.Text = text.ToString();
             rView.Focus();
             rView.SelectionStart = 0;
             rView.SelectionLength = 0;
@@ -217,30 +219,28 @@ namespace TorviFen
             if (dispProcStarted && ! dispProc.HasExited) { dispProc.Kill(); }
             dispProc.StartInfo.FileName = csvFile;
             // On .NET Framework, Start shell-executes by default, so the file opens in its
-            // associated application.
-            startDisplay();
-            dispProcStarted = true;
+            // associated application. Start is false when the file went to a running instance.
+            dispProcStarted = startDisplay();
         }
         private void word_Click(object sender, EventArgs e)
         {
             if (dispProcStarted && ! dispProc.HasExited) { dispProc.Kill(); }
             dispProc.StartInfo.FileName = txtFile;
-            startDisplay();
-            dispProcStarted = true;
+            dispProcStarted = startDisplay();
         }
 
         /// <summary>
         /// Mono on Linux does not hand a document on to its opener, so there the file goes to
         /// xdg-open, with its path as the file system has it.
         /// </summary>
-        private void startDisplay()
+        private bool startDisplay()
         {
             if (Environment.OSVersion.Platform == PlatformID.Unix)
             {
                 dispProc.StartInfo.Arguments = "\"" + Path.GetFullPath(dispProc.StartInfo.FileName) + "\"";
                 dispProc.StartInfo.FileName = "xdg-open";
             }
-            dispProc.Start();
+            return dispProc.Start();
         }
 
         private void print_Click(object sender, EventArgs e)
@@ -272,8 +272,8 @@ namespace TorviFen
             Graphics g = ev.Graphics;
 
             // output area 96% in case print on the limit
-            ppaperWidth = ev.MarginBounds.Width / 100 * 96;
-            ppaperHeight = ev.MarginBounds.Height / 100 * 96;
+            ppaperWidth = ev.MarginBounds.Width / 100f * 96;
+            ppaperHeight = ev.MarginBounds.Height / 100f * 96;
             Font f = new Font("Courier new", 9,FontStyle.Regular);
             Font fd = new Font("Courier new", 8,FontStyle.Italic);
 
@@ -323,6 +323,7 @@ namespace TorviFen
             // detect overprinting or under printing
             if (linesPrinted >= rep.Length)
             { ev.HasMorePages = false; }
+            f.Dispose(); fd.Dispose(); b.Dispose();
         }
 
         private void rView_KeyDown(object sender, KeyEventArgs e)

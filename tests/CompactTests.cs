@@ -67,6 +67,16 @@ public class CompactTests : EngineTests
     {
         Db.Compact();
         Assert.False(SqlGen.restore(Db.Dir()));
+        Assert.Equal(2, new SqlGen().getDataTable("select * from RoomCodes").Rows.Count);
+    }
+
+    [Fact]
+    public void OutputThatCannotBeWrittenIsAFailure()
+    {
+        Db.Compact();
+        String missing = Path.Combine(Db.Dir(), "missing");
+        Assert.False(SqlGen.backup(missing));
+        Assert.Throws<DirectoryNotFoundException>(() => SqlGen.ExecQuery("select * from RoomCodes", Path.Combine(missing, "out.doc"), ""));
     }
 
     [Fact]

@@ -38,6 +38,7 @@ public abstract class EngineTests
     {
         Install();
         String dir = Db.Dir();
+        QueryControl.ShowNull = false;
         Assert.True(SqlGen.backup(dir));
         Assert.Equal(new[] { "1\tHALL\tMain hall\t120\t" + Rate + "\t2024/03/01\t1\t", "2\tSTORE\tnull\tnull\tnull\tnull\t0\t" },
             File.ReadAllLines(Path.Combine(dir, "RoomCodes.txt")));
@@ -58,6 +59,7 @@ public abstract class EngineTests
     {
         Install();
         var s = new SqlGen();
+        s.getDataSet("select * from Prompts").Tables[0].Rows[0]["prPrompt"] = "Not saved";
         DataTable rooms = s.getDataTable("select * from RoomCodes");
         rooms.Rows[0]["rcDescription"] = "Great hall";
         rooms.Rows[1].Delete();
@@ -67,5 +69,6 @@ public abstract class EngineTests
         DataTable saved = new SqlGen().getDataTable("select rcCode, rcDescription, rcOpened from RoomCodes order by rcId");
         Assert.Equal(new[] { "HALL Great hall", "MEET1 Meeting room" }, saved.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
         Assert.Equal(new DateTime(2024, 5, 15), saved.Rows[1][2]);
+        Assert.Equal("Book the hall", new SqlGen().getDataTable("select prPrompt from Prompts").Rows[0][0]);
     }
 }

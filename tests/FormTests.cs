@@ -125,7 +125,7 @@ public class FormTests
     {
         Db.Compact();
         String before = Db.Dir(), dir = Db.Dir(), file = Path.Combine(dir, "rooms.sql");
-        File.WriteAllText(file, "select rcCode from RoomCodes");
+        File.WriteAllText(file, "select rcCode from RoomCodes;");
         Settings.Default.adHocDir = before;
         var form = Show();
 
@@ -210,6 +210,14 @@ public class FormTests
         Modal.Answer(() => Click(form, "view"), viewer => { excel = viewer.Controls["excel"].Enabled; Click(viewer, "close"); });
         Assert.False(excel);
         form.Close();
+    }
+
+    [Fact]
+    public void ViewerShowsALongReportWithoutStalling()
+    {
+        var watch = Stopwatch.StartNew();
+        new Viewer().view(Enumerable.Range(0, 3000).Select(i => "line " + i).ToArray());
+        Assert.True(watch.ElapsedMilliseconds < 5000, watch.ElapsedMilliseconds + " ms");
     }
 
     [Fact]

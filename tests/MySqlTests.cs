@@ -36,5 +36,6 @@ public class MySqlTests : EngineTests
         Assert.StartsWith("Table ", report[0]);
         Assert.Contains(report, l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).SequenceEqual(new[] { "RoomCodes", "2", "rcCode", "varchar(10)" }));
         Assert.Equal(11, report.Length);
+        Assert.All(report, l => Assert.True(l.Length < 1000));
     }
 }
