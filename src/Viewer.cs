@@ -37,8 +37,8 @@ namespace TorviFen
 
         private String[] rep;
         private int linesPrinted;
-        private float ppaperWidth;
-        private float ppaperHeight;
+        private float paperWidth;
+        private float paperHeight;
 
         protected override void Dispose(bool disposing)
         {
@@ -250,15 +250,15 @@ namespace TorviFen
             document.OriginAtMargins = true;
             document.DefaultPageSettings.Landscape = landscape;
 
-            Margins mzero = new Margins(50, 50, 50, 50);
+            Margins margins = new Margins(50, 50, 50, 50);
             // define these margins in code as there is a default printer problem when there is no default printer defined
-            document.DefaultPageSettings.Margins = mzero;
+            document.DefaultPageSettings.Margins = margins;
 
-            PrintDialog PrintDialog = new PrintDialog();
-            PrintDialog.Document = document;
+            PrintDialog printDialog = new PrintDialog();
+            printDialog.Document = document;
 
             linesPrinted = 0;
-            DialogResult result = PrintDialog.ShowDialog();
+            DialogResult result = printDialog.ShowDialog();
             if (result == DialogResult.OK)
             {
                 document.Print();
@@ -272,18 +272,18 @@ namespace TorviFen
             Graphics g = ev.Graphics;
 
             // output area 96% in case print on the limit
-            ppaperWidth = ev.MarginBounds.Width / 100f * 96;
-            ppaperHeight = ev.MarginBounds.Height / 100f * 96;
+            paperWidth = ev.MarginBounds.Width / 100f * 96;
+            paperHeight = ev.MarginBounds.Height / 100f * 96;
             Font f = new Font("Courier new", 9,FontStyle.Regular);
             Font fd = new Font("Courier new", 8,FontStyle.Italic);
 
             // get lineheight
             float lineHeight = f.GetHeight();
             // get height of the date area
-            float datey =  ppaperHeight + 50 - lineHeight;
+            float datey =  paperHeight + 50 - lineHeight;
 
             // Lines per page, e.g. a height of 960 with a 14-unit line gives 68.57.
-            Double pageheight = ppaperHeight / lineHeight;
+            Double pageheight = paperHeight / lineHeight;
 
             Brush b = new SolidBrush(Color.Black);
             // print date at the bottom
