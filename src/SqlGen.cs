@@ -536,11 +536,11 @@ namespace TorviFen
 
                     ////////////////////
                     // define columns 
-                    var cals = new string[dt.Rows.Count];
+                    var colNames = new string[dt.Rows.Count];
                     var identity = false;    // id col
                     for (var i = 0; i < dt.Rows.Count; i++)
                     {
-                        cals[i] = (string)dt.Rows[i]["ColumnName"];
+                        colNames[i] = (string)dt.Rows[i]["ColumnName"];
                         // IsIdentity is read only when the engine is not MySQL, so that column is
                         // assumed to exist for the other two engines. When one identity column is
                         // found, the explicit key values in the file are allowed in.
@@ -567,7 +567,7 @@ namespace TorviFen
                             for (int i = 0; i < cols.Length - 1; i++)
                             {
                                 if (i == cols.Length - 2) sep = "";
-                                query = query + cals[i] + sep;
+                                query = query + colNames[i] + sep;
                             }
                             query += ") values(";
                             sep = ",";
