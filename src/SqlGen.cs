@@ -136,8 +136,6 @@ namespace TorviFen
         /// <param name="inserts"></param>
         public static bool install(string tables, string inserts)
         {
-            var x = new TorviFen.Properties.Settings();
-
             // ensure variables saved
             var d = new SqlGen();
 
@@ -168,8 +166,6 @@ namespace TorviFen
         /// <param name="none"></param>
         public static bool reinstall(string tables, string inserts)
         {
-            var x = new TorviFen.Properties.Settings();
-
             var buttonClicked = MessageBox.Show("Are you sure? All data will be lost.", "Re-Install System",
                 MessageBoxButtons.YesNo, MessageBoxIcon.Warning,
                 MessageBoxDefaultButton.Button2);
