@@ -200,11 +200,11 @@ namespace TorviFen
                     if (SystemCheck() == 0)
                     {
                         // The database name is concatenated into the statement unquoted.
-                        query = "drop database " + TorviFen.SqlServer.Database;
+                        query = "drop database " + SqlServer.Database;
                         DbCommand command = Command(query, connection);
                         command.ExecuteNonQuery();
                     }
-                    query = "create database " + TorviFen.SqlServer.Database;
+                    query = "create database " + SqlServer.Database;
                     {
                         DbCommand command = Command(query, connection);
                         command.ExecuteNonQuery();
@@ -710,13 +710,13 @@ namespace TorviFen
                 switch (SqlServer.ServerNo)
                 {
                     case 0:
-                        return (TorviFen.SqlCe.Tables);
+                        return SqlCe.Tables;
 
                     case 1:
-                        return (TorviFen.SqlXP.Tables);
+                        return SqlXP.Tables;
 
                     case 2:
-                        return (TorviFen.MySql.Tables);
+                        return MySql.Tables;
                     default:
                         break;
                 }
@@ -781,13 +781,13 @@ namespace TorviFen
             switch (SqlServer.ServerNo)
             {
                 case 0:
-                    return (TorviFen.SqlCe.Connection(cs));
+                    return SqlCe.Connection(cs);
 
                 case 1:
-                    return (TorviFen.SqlXP.Connection(cs));
+                    return SqlXP.Connection(cs);
 
                 case 2:
-                    return (TorviFen.MySql.Connection(cs));
+                    return MySql.Connection(cs);
                 default:
                     break;
             }
@@ -799,13 +799,13 @@ namespace TorviFen
             switch (SqlServer.ServerNo)
             {
                 case 0:
-                    return (TorviFen.SqlCe.DataAdapter());
+                    return SqlCe.DataAdapter();
 
                 case 1:
-                    return (TorviFen.SqlXP.DataAdapter());
+                    return SqlXP.DataAdapter();
 
                 case 2:
-                    return (TorviFen.MySql.DataAdapter());
+                    return MySql.DataAdapter();
                 default:
                     break;
             }
@@ -816,13 +816,13 @@ namespace TorviFen
             switch (SqlServer.ServerNo)
             {
                 case 0:
-                    return (TorviFen.SqlCe.CommandBuilder(da));
+                    return SqlCe.CommandBuilder(da);
 
                 case 1:
-                    return (TorviFen.SqlXP.CommandBuilder(da));
+                    return SqlXP.CommandBuilder(da);
 
                 case 2:
-                    return (TorviFen.MySql.CommandBuilder(da));
+                    return MySql.CommandBuilder(da);
                 default:
                     break;
             }
@@ -833,13 +833,13 @@ namespace TorviFen
             switch (SqlServer.ServerNo)
             {
                 case 0:
-                    return (TorviFen.SqlCe.Command(cmd, con));
+                    return SqlCe.Command(cmd, con);
 
                 case 1:
-                    return (TorviFen.SqlXP.Command(cmd, con));
+                    return SqlXP.Command(cmd, con);
 
                 case 2:
-                    return (TorviFen.MySql.Command(cmd, con));
+                    return MySql.Command(cmd, con);
                 default:
                     break;
             }
