@@ -9,8 +9,6 @@ namespace TorviFen
 
     public class QueryControl
     {
-        private String LF = Environment.NewLine;
-
         public static bool ShowNull = true;
 
         /// <summary>
@@ -70,10 +68,10 @@ namespace TorviFen
             p.StartInfo.FileName = "sqlcmd.exe";
 
             // A blank database omits -d; "Sales" gives " -d Sales ".
-            String D; D = (SqlServer.Database.Trim().Length == 0) ? " " : " -d " + SqlServer.Database + " ";
+            String dbOption = (SqlServer.Database.Trim().Length == 0) ? " " : " -d " + SqlServer.Database + " ";
             // Query double quotes are backslash-escaped so -Q stays one quoted argument. Results
             // go to outFile through -o.
-            p.StartInfo.Arguments = "-E -S" + SqlServer.Server + D + " -Q \"" + query.Replace("\"", "\\\"") + "\" -o \"" + outFile + "\"";
+            p.StartInfo.Arguments = "-E -S" + SqlServer.Server + dbOption + " -Q \"" + query.Replace("\"", "\\\"") + "\" -o \"" + outFile + "\"";
 
             try
             {
@@ -103,9 +101,9 @@ namespace TorviFen
             p.StartInfo.RedirectStandardOutput = true;
             p.StartInfo.RedirectStandardError = true;
             p.StartInfo.FileName = "mysql.exe";
-            String D; D = (SqlServer.Database.Trim().Length == 0) ? " " : " -D " + SqlServer.Database + " ";
+            String dbOption = (SqlServer.Database.Trim().Length == 0) ? " " : " -D " + SqlServer.Database + " ";
 
-            p.StartInfo.Arguments = D +" -u aldenor --password=<password> --table=true";
+            p.StartInfo.Arguments = dbOption +" -u aldenor --password=<password> --table=true";
 
             try
             {
